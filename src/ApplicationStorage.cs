@@ -1,0 +1,110 @@
+using System;
+using System.Threading.Tasks;
+using System.Text.Json;
+using LibApplicationStorage.Common;
+using Microsoft.JSInterop;
+
+namespace LibApplicationStorage.Client;
+
+public class ApplicationStorage : IApplicationStorage
+{
+    private readonly IJSRuntime _jsRuntime;
+    private string expires = "";
+    
+    public ApplicationStorage(IJSRuntime jsRuntime)
+    {
+        _jsRuntime = jsRuntime;
+        expires = DateToUTC(300);
+    }
+    
+    public event Action<string, object> ValueChanged;
+    
+    public async Task<T> Get<T>(string key)
+    {
+        string json = await _jsRuntime.InvokeAsync<string>("localStorage.getItem", key);
+        
+        // Missing or blank entries and undeserializable JSON both yield default(T), so callers
+        // can't tell absent from corrupt.
+        if(string.IsNullOrWhiteSpace(json)) return default(T);
+
+        try
+        {
+            return JsonSerializer.Deserialize<T>(json);
+        }
+        catch
+        {
+            return default(T);
+        }
+    }
+
+    public async Task Remove(string key)
+    {
+        await _jsRuntime.InvokeVoidAsync("localStorage.removeItem", key);
+        // A cookie is deleted by setting an expiry in the past; 100 days back is well clear of
+        // clock differences.
+        string utc = DateToUTC(-100);
+        await SetCookie($"{key}=null; expires={utc}; path=/");
+    }
+
+    public async Task Save<T>(string key, T t, bool withCookies)
+    {
+        // Strings are stored raw rather than JSON-quoted, so Get<string> on them fails to
+        // deserialize and returns default.
+        string valueStr = typeof(T) == typeof(string) ? t.ToString() : JsonSerializer.Serialize(t);
+        await _jsRuntime.InvokeVoidAsync("localStorage.setItem", key, valueStr);
+        
+        if (withCookies)
+            await SetValue(key, valueStr);
+        
+        ValueChanged?.Invoke(key, t);
+    }
+    
+    public async Task SetValue(string key, string value, int? days = null)
+    {
+        // Null days uses the 300-day expiry fixed at construction; zero or negative days writes an
+        // empty expiry, which the browser treats as a session cookie.
+        string expiresValue = days == null ? expires : (days > 0 ? DateToUTC(days.Value) : "");
+        await SetCookie($"{key}={value}; expires={expiresValue}; path=/");
+    }
+    
+    public async Task<string> GetValue(string key, string def = "")
+    {
+        string cookie = await GetCookie();
+        if (string.IsNullOrEmpty(cookie))
+            return def;
+        
+        foreach (string x in cookie.Split(';'))
+        {
+            if (string.IsNullOrEmpty(x) || x.IndexOf('=') <= 0)
+                continue;
+            
+            string cookieKey = x.Substring(0, x.IndexOf('=')).Trim();
+            // Matching ignores case, so keys differing only by case read the first cookie found.
+            if (cookieKey.Equals(key, StringComparison.OrdinalIgnoreCase))
+                return x.Substring(x.IndexOf('=') + 1);
+        }
+
+        return def;
+    }
+    
+    private async Task SetCookie(string value)
+    {
+        // Serializing the string turns it into a quoted JavaScript literal, so quotes or
+        // backslashes in a key or value can't end the assignment early.
+        await _jsRuntime.InvokeVoidAsync("eval", "document.cookie = " + JsonSerializer.Serialize(value));
+    }
+    
+    private async Task<string> GetCookie()
+    {
+        return await _jsRuntime.InvokeAsync<string>("eval", "document.cookie");
+    }
+    
+    private static string DateToUTC(int days)
+    {
+        DateTime date = DateTime.Now;
+        date = date.AddDays(days);
+        date = date.ToUniversalTime();
+        // "R" gives the RFC 1123 form that cookie expires attributes expect.
+        return date.ToString("R");
+    }
+}
