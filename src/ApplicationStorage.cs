@@ -26,6 +26,7 @@ public class ApplicationStorage : IApplicationStorage
         // Missing or blank entries and undeserializable JSON both yield default(T), so callers
         // can't tell absent from corrupt.
         if(string.IsNullOrWhiteSpace(json)) return default(T);
+        if (typeof(T) == typeof(string)) return (T)(object)json;
 
         try
         {
@@ -48,8 +49,7 @@ public class ApplicationStorage : IApplicationStorage
 
     public async Task Save<T>(string key, T t, bool withCookies)
     {
-        // Strings are stored raw rather than JSON-quoted, so Get<string> on them fails to
-        // deserialize and returns default.
+        // Strings are stored raw rather than JSON-quoted, so localStorage and the cookie hold plain text.
         string valueStr = typeof(T) == typeof(string) ? t.ToString() : JsonSerializer.Serialize(t);
         await _jsRuntime.InvokeVoidAsync("localStorage.setItem", key, valueStr);
         
@@ -79,8 +79,7 @@ public class ApplicationStorage : IApplicationStorage
                 continue;
             
             string cookieKey = x.Substring(0, x.IndexOf('=')).Trim();
-            // Matching ignores case, so keys differing only by case read the first cookie found.
-            if (cookieKey.Equals(key, StringComparison.OrdinalIgnoreCase))
+            if (cookieKey == key)
                 return x.Substring(x.IndexOf('=') + 1);
         }
 
