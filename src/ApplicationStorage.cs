@@ -49,7 +49,7 @@ public class ApplicationStorage : IApplicationStorage
 
     public async Task Save<T>(string key, T t, bool withCookies)
     {
-        // Strings are stored raw rather than JSON-quoted, so localStorage and the cookie hold plain text.
+        // Strings are stored raw rather than JSON-quoted, so localStorage holds plain text.
         string valueStr = typeof(T) == typeof(string) ? t.ToString() : JsonSerializer.Serialize(t);
         await _jsRuntime.InvokeVoidAsync("localStorage.setItem", key, valueStr);
         
@@ -64,7 +64,7 @@ public class ApplicationStorage : IApplicationStorage
         // Null days uses the 300-day expiry fixed at construction; zero or negative days writes an
         // empty expiry, which the browser treats as a session cookie.
         string expiresValue = days == null ? expires : (days > 0 ? DateToUTC(days.Value) : "");
-        await SetCookie($"{key}={value}; expires={expiresValue}; path=/");
+        await SetCookie($"{key}={Uri.EscapeDataString(value ?? "")}; expires={expiresValue}; path=/");
     }
     
     public async Task<string> GetValue(string key, string def = "")
@@ -80,7 +80,7 @@ public class ApplicationStorage : IApplicationStorage
             
             string cookieKey = x.Substring(0, x.IndexOf('=')).Trim();
             if (cookieKey == key)
-                return x.Substring(x.IndexOf('=') + 1);
+                return Uri.UnescapeDataString(x.Substring(x.IndexOf('=') + 1));
         }
 
         return def;
