@@ -100,9 +100,7 @@ public class ApplicationStorage : IApplicationStorage
     
     private static string DateToUTC(int days)
     {
-        DateTime date = DateTime.Now;
-        date = date.AddDays(days);
-        date = date.ToUniversalTime();
+        DateTime date = DateTime.Now.AddDays(days).ToUniversalTime();
         // "R" gives the RFC 1123 form that cookie expires attributes expect.
         return date.ToString("R");
     }
