@@ -47,16 +47,16 @@ public class ApplicationStorage : IApplicationStorage
         await SetCookie($"{key}=null; expires={utc}; path=/");
     }
 
-    public async Task Save<T>(string key, T t, bool withCookies)
+    public async Task Save<T>(string key, T value, bool withCookies)
     {
         // Strings are stored raw rather than JSON-quoted, so localStorage holds plain text.
-        string valueStr = typeof(T) == typeof(string) ? t.ToString() : JsonSerializer.Serialize(t);
+        string valueStr = typeof(T) == typeof(string) ? value.ToString() : JsonSerializer.Serialize(value);
         await _jsRuntime.InvokeVoidAsync("localStorage.setItem", key, valueStr);
         
         if (withCookies)
             await SetValue(key, valueStr);
         
-        ValueChanged?.Invoke(key, t);
+        ValueChanged?.Invoke(key, value);
     }
     
     public async Task SetValue(string key, string value, int? days = null)
