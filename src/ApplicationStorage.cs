@@ -73,14 +73,14 @@ public class ApplicationStorage : IApplicationStorage
         if (string.IsNullOrEmpty(cookie))
             return def;
         
-        foreach (string x in cookie.Split(';'))
+        foreach (string pair in cookie.Split(';'))
         {
-            if (string.IsNullOrEmpty(x) || x.IndexOf('=') <= 0)
+            if (string.IsNullOrEmpty(pair) || pair.IndexOf('=') <= 0)
                 continue;
             
-            string cookieKey = x.Substring(0, x.IndexOf('=')).Trim();
+            string cookieKey = pair.Substring(0, pair.IndexOf('=')).Trim();
             if (cookieKey == key)
-                return Uri.UnescapeDataString(x.Substring(x.IndexOf('=') + 1));
+                return Uri.UnescapeDataString(pair.Substring(pair.IndexOf('=') + 1));
         }
 
         return def;
